@@ -1,8 +1,7 @@
 // Stand-in for the phone platform's services (what a platform head hands Xamarin.Forms): the main
-// thread, timers, named sizes and system resources. Only what the app's pages reach.
+// thread, named sizes and system resources: only what the app's pages reach.
 using System;
 using System.IO;
-using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -28,13 +27,7 @@ namespace Phone
 
         public void BeginInvokeOnMainThread(Action action) => mainThread.Post(_ => action(), null);
 
-        public Ticker CreateTicker() => throw new NotSupportedException("no animations on this phone");
-
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
-
-        public string GetHash(string input) => GetMD5Hash(input);
-
-        public string GetMD5Hash(string input) => BitConverter.ToString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(input))).Replace("-", "");
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
         {
@@ -44,29 +37,26 @@ namespace Phone
             _ => 16,
         };
 
-        public Color GetNamedColor(string name) => Color.Default;
+        // Not reached by the app's pages.
+        public Ticker CreateTicker() => throw new NotSupportedException();
 
-        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
+        public string GetHash(string input) => throw new NotSupportedException();
+
+        public string GetMD5Hash(string input) => throw new NotSupportedException();
+
+        public Color GetNamedColor(string name) => throw new NotSupportedException();
+
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
 
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
         public void OpenUriAction(Uri uri) => throw new NotSupportedException();
 
-        public void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Timer timer = null;
-            timer = new Timer(_ => mainThread.Post(__ =>
-            {
-                if (!callback())
-                {
-                    timer.Dispose();
-                }
-            }, null), null, interval, interval);
-        }
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException();
 
-        public void QuitApplication() => Environment.Exit(0);
+        public void QuitApplication() => throw new NotSupportedException();
 
-        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(Size.Zero);
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => throw new NotSupportedException();
 
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
