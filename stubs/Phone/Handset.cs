@@ -4,6 +4,7 @@
 // button, type into an entry, pick a date and pull to refresh.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -20,7 +21,6 @@ namespace Phone
     {
         static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly MainThread mainThread = new MainThread();
-        readonly TextWriter output;
         readonly Dictionary<WebView, string> webViews = new Dictionary<WebView, string>();
         readonly List<Element> controls = new List<Element>();
         Shell shell;
@@ -31,24 +31,24 @@ namespace Phone
         /// </summary>
         public Handset(TextWriter output, params string[] preferences)
         {
-            this.output = output;
             foreach (var preference in preferences.Select(p => p.Split('=', 2)))
             {
                 Preferences.Set(preference[0], preference[1]);
             }
             mainThread.Invoke(() =>
             {
-                Device.PlatformServices = new PlatformServices(mainThread);
-                DependencyService.RegisterSingleton<ISystemResourcesProvider>((PlatformServices)Device.PlatformServices);
-                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
-                {
-                    output.WriteLine("Alert: " + alert.Title + ": " + alert.Message + " [" + (alert.Accept ?? alert.Cancel) + "]");
-                    alert.SetResult(true);
-                });
+                var services = new PlatformServices(mainThread);
+                Device.PlatformServices = services;
+                DependencyService.RegisterSingleton<ISystemResourcesProvider>(services);
                 var app = new App();
                 Application.Current = app;
                 shell = (Shell)app.MainPage;
                 shell.IsPlatformEnabled = true;
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
+                {
+                    output.WriteLine("Alert: " + alert.Title + ": " + alert.Message + " [" + (alert.Accept ?? alert.Cancel) + "]");
+                    alert.SetResult(true);
+                }, shell);
                 shell.PropertyChanged += (sender, e) =>
                 {
                     if (e.PropertyName == Shell.CurrentStateProperty.PropertyName)
@@ -175,8 +175,8 @@ namespace Phone
                 case "type" when control is Entry entry && words.Length == 3:
                     entry.Text = words[2];
                     return null;
-                case "date" when control is DatePicker datePicker && words.Length == 3:
-                    datePicker.Date = DateTime.ParseExact(words[2], "yyyy-MM-dd", null);
+                case "date" when control is DatePicker datePicker && words.Length == 3 && DateTime.TryParseExact(words[2], "yyyy-MM-dd", null, DateTimeStyles.None, out var date):
+                    datePicker.Date = date;
                     return null;
                 case "refresh" when shell.CurrentPage.Descendants().OfType<RefreshView>().FirstOrDefault() is RefreshView refreshView:
                     refreshView.IsRefreshing = true;
