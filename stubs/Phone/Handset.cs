@@ -203,6 +203,8 @@ namespace Phone
                 System.Threading.Thread.Sleep(300);
                 Console.Write(phone.Screen());
             }
+            // Quitting ends the app's threads too, the connection polling among them.
+            Environment.Exit(0);
         }
     }
 }
