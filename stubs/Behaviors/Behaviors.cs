@@ -1,6 +1,6 @@
 // Stand-in for the Behaviors library (not served): only the members the pages use. When the element
-// raises the named event, each action runs; the behaviour and its actions take the element's
-// binding context, so their bindings resolve against the page's view model.
+// raises the named event, each action runs; the actions take the element's binding context, so
+// their bindings resolve against the page's view model.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -12,9 +12,6 @@ namespace Behaviors
     [ContentProperty(nameof(Actions))]
     public class EventHandlerBehavior : Behavior<VisualElement>
     {
-        VisualElement element;
-        Delegate handler;
-
         public string EventName { get; set; }
 
         public List<InvokeCommandAction> Actions { get; } = new List<InvokeCommandAction>();
@@ -22,27 +19,17 @@ namespace Behaviors
         protected override void OnAttachedTo(VisualElement bindable)
         {
             base.OnAttachedTo(bindable);
-            element = bindable;
             var eventInfo = bindable.GetType().GetRuntimeEvent(EventName);
-            handler = Delegate.CreateDelegate(eventInfo.EventHandlerType, this, GetType().GetTypeInfo().GetDeclaredMethod(nameof(OnEvent)));
-            eventInfo.AddEventHandler(bindable, handler);
+            eventInfo.AddEventHandler(bindable, Delegate.CreateDelegate(eventInfo.EventHandlerType, this, GetType().GetTypeInfo().GetDeclaredMethod(nameof(OnEvent))));
             bindable.BindingContextChanged += OnBindingContextChanged;
             OnBindingContextChanged(bindable, EventArgs.Empty);
         }
 
-        protected override void OnDetachingFrom(VisualElement bindable)
-        {
-            bindable.GetType().GetRuntimeEvent(EventName).RemoveEventHandler(bindable, handler);
-            bindable.BindingContextChanged -= OnBindingContextChanged;
-            base.OnDetachingFrom(bindable);
-        }
-
         void OnBindingContextChanged(object sender, EventArgs e)
         {
-            BindingContext = element.BindingContext;
             foreach (var action in Actions)
             {
-                action.BindingContext = element.BindingContext;
+                action.BindingContext = ((BindableObject)sender).BindingContext;
             }
         }
 
