@@ -38,7 +38,7 @@ namespace Xamarin.Essentials
     {
         public string Subject { get; set; }
         public string Body { get; set; }
-        public List<EmailAttachment> Attachments { get; set; } = new List<EmailAttachment>();
+        public List<EmailAttachment> Attachments { get; } = new List<EmailAttachment>();
     }
 
     public class FeatureNotSupportedException : NotSupportedException
