@@ -5,6 +5,7 @@ using System.Threading;
 using LineMinderPhoneApp.ViewModels;
 using Phone;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -158,6 +159,25 @@ namespace LineMinderPhoneApp.Tests
             Assert.Equal(new[] { "log0.txt", "log1.txt", "mail.txt" }, Directory.GetFiles(mail).Select(Path.GetFileName).OrderBy(name => name));
             Assert.Contains("recording files from 2025-Jan-02", File.ReadAllText(Path.Combine(mail, "mail.txt")));
             Assert.False(Directory.Exists(LocalFolder("2025-01-02")));
+        }
+
+        [Fact]
+        public void DownloadPressedAgainAfterLeavingThePageStillMailsOnce()
+        {
+            var phone = OpenDataManagementOn("2025-01-05", 1000, 70000);
+            var page = (ShareLmFilesViewModel)phone.Page.BindingContext;
+            // Download, leave the page and come back, Download again: in one turn of the main
+            // thread, so the first download is still running when the second starts.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                page.DownloadCommand.Execute(null);
+                page.PageDisappearingCommand.Execute(null);
+                page.DownloadCommand.Execute(null);
+            });
+            WaitFor(phone, "progress 1\n100% Complete\n");
+            WaitFor(phone, screen => !Directory.Exists(LocalFolder("2025-01-05")), "the local copies deleted");
+            Assert.Single(Mails("LineMinder files from 2025-Jan-05"));
+            Assert.DoesNotContain("disposed", alerts.ToString());
         }
 
         [Fact]

@@ -195,8 +195,8 @@ namespace LineMinderPhoneApp.ViewModels
                 // it doesn't need to be cancelled
             }
             // The old source is not disposed here; the earlier download's finally block disposes
-            // it.
-            _cts = new CancellationTokenSource();
+            // it. This run keeps its own source in lCts, whatever download starts after it.
+            var lCts = _cts = new CancellationTokenSource();
             
             try
             {
@@ -207,7 +207,7 @@ namespace LineMinderPhoneApp.ViewModels
                 {
                     try
                     {
-                        await lFtpClient.ConnectAsync(_cts.Token);
+                        await lFtpClient.ConnectAsync(lCts.Token);
 
                     }
                     catch (ObjectDisposedException)
@@ -228,12 +228,12 @@ namespace LineMinderPhoneApp.ViewModels
                     var lDownloadFiles = new Hashtable();
                     long lTotalBytes = 0;
 
-                    if (await lFtpClient.DirectoryExistsAsync(lDataFolder,_cts.Token))
+                    if (await lFtpClient.DirectoryExistsAsync(lDataFolder,lCts.Token))
                     {
                         try
                         {
                             // get all log files and populate download files
-                            foreach (var lFile in await lFtpClient.GetListingAsync(lDataFolder, FtpListOption.Recursive, _cts.Token))
+                            foreach (var lFile in await lFtpClient.GetListingAsync(lDataFolder, FtpListOption.Recursive, lCts.Token))
                             {
                                 if (lFile.Type != FtpFileSystemObjectType.File)
                                 {
@@ -262,7 +262,7 @@ namespace LineMinderPhoneApp.ViewModels
                         long DataSoFar = 0;
                         foreach (DictionaryEntry de in lDownloadFiles)
                             DataSoFar += Convert.ToInt64(de.Value);
-                        if (_cts?.IsCancellationRequested == false)
+                        if (!lCts.IsCancellationRequested)
                         {
                             // Fraction of the total, 0 to 1. E.g. 300 of 1200 bytes gives 0.25. If
                             // the total is zero this divides by zero in floating point and gives
@@ -302,7 +302,7 @@ namespace LineMinderPhoneApp.ViewModels
                         }
 
                         // handle quick return
-                        if (_cts?.IsCancellationRequested == true)
+                        if (lCts.IsCancellationRequested)
                         {
                             // Returns inside the using block, so the local folder is not deleted
                             // on cancel.
@@ -313,7 +313,7 @@ namespace LineMinderPhoneApp.ViewModels
                     // cancelled.
                     if (countDownload > 0)
                     {
-                        if (_cts?.IsCancellationRequested == false)
+                        if (!lCts.IsCancellationRequested)
                         {
                             // get all the files in the folder
                             try
@@ -350,7 +350,7 @@ namespace LineMinderPhoneApp.ViewModels
                     else
                     {
                         // A cancelled run shows no "not found" alert.
-                        if (_cts?.IsCancellationRequested == false)
+                        if (!lCts.IsCancellationRequested)
                         {
                             await Application.Current.MainPage.DisplayAlert("Alert", "No Log Files found for the selected Date", "OK");
                         }
@@ -386,9 +386,8 @@ namespace LineMinderPhoneApp.ViewModels
             }
             finally
             {
-                // Disposes whichever source is current, which may belong to a newer download
-                // started while this one was running.
-                _cts?.Dispose();
+                // Disposes this run's own source; a newer download started meanwhile keeps its own.
+                lCts.Dispose();
 
                 DownloadEnabled(true);
             }
