@@ -278,12 +278,14 @@ namespace LineMinderPhoneApp.ViewModels
                     // create the progress object
                     var lProgress = new Progress<FtpProgress>(ProgressHandler);
 
-                    // create the folder on the phone to store the files to be downloaded
+                    // create the folder on the phone to store the files to be downloaded, emptied of any
+                    // files that a cancelled or failed run left there
                     var lDefaultPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), dateAndTime.ToString("yyyyMMdd"));
-                    if (!Directory.Exists(lDefaultPath))
+                    if (Directory.Exists(lDefaultPath))
                     {
-                        Directory.CreateDirectory(lDefaultPath);
+                        Directory.Delete(lDefaultPath, true);
                     }
+                    Directory.CreateDirectory(lDefaultPath);
 
                     // download the files from phone to the created local folder
                     int countDownload = 0;
@@ -295,9 +297,9 @@ namespace LineMinderPhoneApp.ViewModels
                         {
                             string filename = logfile.Substring(index + 1);
 
-                            // No token is passed, so a cancel takes effect only between files,
-                            // checked just below.
-                            await lFtpClient.DownloadFileAsync(lDefaultPath + "/" + filename, logfile, FtpLocalExists.Overwrite, FtpVerify.None, lProgress);
+                            // The token stops the file being downloaded, so a cancelled run never
+                            // outlasts the page or the source address that started it.
+                            await lFtpClient.DownloadFileAsync(lDefaultPath + "/" + filename, logfile, FtpLocalExists.Overwrite, FtpVerify.None, lProgress, lCts.Token);
                             countDownload = countDownload + 1;
                         }
 
@@ -305,7 +307,7 @@ namespace LineMinderPhoneApp.ViewModels
                         if (lCts.IsCancellationRequested)
                         {
                             // Returns inside the using block, so the local folder is not deleted
-                            // on cancel.
+                            // on cancel; the next download of the date empties it.
                             return;
                         }
                     }
@@ -318,8 +320,7 @@ namespace LineMinderPhoneApp.ViewModels
                             // get all the files in the folder
                             try
                             {
-                                // Attaches every file now in the folder, including any left from
-                                // an earlier run that was not cleaned up.
+                                // Attaches every file now in the folder: those of this run.
                                 string[] lFiles = Directory.GetFiles(lDefaultPath);
 
                                 var EmailMessage = new EmailMessage
