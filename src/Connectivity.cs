@@ -89,8 +89,17 @@ namespace LineMinderPhoneApp
 
         private async Task TestConnectivity()
         {
-            // Probes port 80 with a 5000 ms timeout.
-            bool ret = await CrossConnectivity.Current.IsRemoteReachable(sUrl, 80,5000);
+            // Probes port 80 with a 5000 ms timeout. Nothing awaits this task, so a probe that
+            // throws counts here as not reachable.
+            bool ret;
+            try
+            {
+                ret = await CrossConnectivity.Current.IsRemoteReachable(sUrl, 80,5000);
+            }
+            catch (Exception)
+            {
+                ret = false;
+            }
             CanReach = ret;
             MessagingCenter.Send<Connectivity,bool>(Instance, "ConnectionStatus", CanReach);
         }

@@ -24,10 +24,10 @@ namespace LineMinderPhoneApp.ViewModels
             if (parameter is int)
                 return (int)parameter;
 
-            // Parsed with the current culture, so "0,5" or "0.5" depends on device locale; bad
-            // text throws FormatException.
+            // Parsed with the invariant culture, as XAML writes it ("0.5") whatever the device
+            // locale; bad text throws FormatException.
             if (parameter is string)
-                return Double.Parse((string)parameter);
+                return Double.Parse((string)parameter, CultureInfo.InvariantCulture);
 
             // Default
             return 1;

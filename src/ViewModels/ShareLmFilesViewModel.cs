@@ -248,7 +248,7 @@ namespace LineMinderPhoneApp.ViewModels
                                 lTotalBytes += lFile.Size;
                             }
                         }
-                        catch (Exception)
+                        catch (ArgumentException)
                         {
                         }
                     }
@@ -376,8 +376,9 @@ namespace LineMinderPhoneApp.ViewModels
             {
                 DownloadProgress = 0;
             }
-            catch (FtpCommandException)
+            catch (FtpCommandException ex)
             {
+                await Application.Current.MainPage.DisplayAlert("Alert", ex.Message, "OK");
                 DownloadProgress = 0;
             }
             catch (Exception ex)
