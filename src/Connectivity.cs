@@ -16,7 +16,7 @@ namespace LineMinderPhoneApp
         static readonly Connectivity instance;
         string sUrl;
         public volatile bool CanReach = false;
-        Thread CheckTread;
+        Thread CheckThread;
 
 
         static Connectivity()
@@ -52,14 +52,14 @@ namespace LineMinderPhoneApp
         {
             try
             {
-                if( CheckTread != null)
+                if( CheckThread != null)
                 {
-                    CheckTread.Abort();
+                    CheckThread.Abort();
                 }
                 // Default address used when no URL has been stored.
                 sUrl = Xamarin.Essentials.Preferences.Get("lm_url", "http://192.168.0.10");
-                CheckTread = new Thread(ThreadLoop);
-                CheckTread.Start(new Action(CheckConnectivity));
+                CheckThread = new Thread(ThreadLoop);
+                CheckThread.Start(new Action(CheckConnectivity));
             }
             catch (Exception)
             {
