@@ -322,7 +322,7 @@ namespace LineMinderPhoneApp.ViewModels
                                 // Attaches every file now in the folder: those of this run.
                                 string[] lFiles = Directory.GetFiles(lDefaultPath);
 
-                                var EmailMessage = new EmailMessage
+                                var lEmailMessage = new EmailMessage
                                 {
                                     Subject = string.Format("LineMinder files from {0:yyyy-MMM-dd}", dateAndTime),
                                     Body = string.Format("Attached are LineMinder recording files from {0:yyyy-MMM-dd}", dateAndTime)
@@ -330,12 +330,12 @@ namespace LineMinderPhoneApp.ViewModels
 
                                 foreach (var f in lFiles)
                                 {
-                                    EmailMessage.Attachments.Add(new EmailAttachment(f, "application/octet-stream"));
+                                    lEmailMessage.Attachments.Add(new EmailAttachment(f, "application/octet-stream"));
                                 }
 
                                 // Files are deleted right after this returns, so the mail app must
                                 // have read the attachments by then.
-                                await Email.ComposeAsync(EmailMessage);
+                                await Email.ComposeAsync(lEmailMessage);
                             }
                             catch (FeatureNotSupportedException fbsEx)
                             {
