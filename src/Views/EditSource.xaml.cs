@@ -7,8 +7,8 @@ using LineMinderPhoneApp.ViewModels;
 
 namespace LineMinderPhoneApp.Views
 {
-	[global::Xamarin.Forms.Xaml.XamlCompilation(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	public partial class EditSource : global::Xamarin.Forms.ContentPage
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class EditSource : ContentPage
 	{
 		public EditSource()
 		{

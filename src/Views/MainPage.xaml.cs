@@ -1,6 +1,9 @@
+using System.ComponentModel;
+using Xamarin.Forms;
+
 namespace LineMinderPhoneApp.Views {
-    [global::System.ComponentModel.DesignTimeVisibleAttribute(false)]
-    public partial class MainPage : global::Xamarin.Forms.ContentPage {
+    [DesignTimeVisible(false)]
+    public partial class MainPage : ContentPage {
         public MainPage() {
             // Builds the XAML page and its view model; lmWebView is null until then.
             InitializeComponent();
