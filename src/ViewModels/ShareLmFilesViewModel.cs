@@ -37,7 +37,7 @@ namespace LineMinderPhoneApp.ViewModels
 
         public ShareLmFilesViewModel()
         {
-            sIP = Preferences.Get("lm_url", "http://192.168.0.10");
+            LmUrl = Preferences.Get("lm_url", "http://192.168.0.10");
             
             HomeCommand = new Command(async () => await Shell.Current.GoToAsync("//tabbar/tab/home"));
             EditSourceCommand = new Command(async () => await Shell.Current.GoToAsync("//tabbar/tab/edit"));
@@ -56,7 +56,7 @@ namespace LineMinderPhoneApp.ViewModels
             MessagingCenter.Subscribe<EditSourceViewModel>(this, "URLUpdated", (sender) =>
             {
                 StopDownload();
-                sIP = Preferences.Get("lm_url", "http://192.168.0.10");
+                LmUrl = Preferences.Get("lm_url", "http://192.168.0.10");
 
             });
 
@@ -114,9 +114,9 @@ namespace LineMinderPhoneApp.ViewModels
         }
 
         /// <summary>
-        /// Write-only: the FTP code reads the stripped backing field directly.
+        /// Write-only: takes the stored lm_url; the FTP code reads the host it leaves in sIp.
         /// </summary>
-        public string sIP
+        public string LmUrl
         {
             set
             {
